@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using IbatisHelper.Framework.FieldProperty;
+using IbatisHelper.Framework.Generate.Bean;
+using IbatisHelper.Framework.SQLLink;
+using IbatisHelper.Framework.SQLLink.MsSQL;
+using IbatisHelper.Framework.SQLLink.MySQL;
+using MySql.Data.MySqlClient;
+using Xunit;
+
+namespace IbatisHelper.Framework.Tests
+{
+    public class LinkerTests
+    {
+        public LinkerTests()
+        {
+            PropertyType.reInit();
+        }
+
+        [Fact]
+        public void ConnectionStringsFollowTheLinkerType()
+        {
+            SqlLinkerFactory.setLinkertype("MySQL");
+            Assert.Equal("Server=h;Database=information_schema;Uid=u;Pwd=p;CharSet=utf8;", SqlLinkerFactory.getConnectionString(null, "h", "u", "p"));
+            SqlLinkerFactory.setLinkertype("MsSQL");
+            Assert.Equal("Data Source=h;Initial Catalog= master ;User Id=u;pwd=p;", SqlLinkerFactory.getConnectionString(null, "h", "u", "p"));
+            SqlLinkerFactory.setLinkertype("Oracle");
+            Assert.Contains("(HOST=h)(PORT=1522)))(CONNECT_DATA=(SERVER=DEDICATED)(SERVICE_NAME=XE)));User Id=u;Password=p;", SqlLinkerFactory.getConnectionString("XE", "h:1522", "u", "p"));
+            Assert.Contains("(HOST=h)(PORT=1521)", SqlLinkerFactory.getConnectionString("XE", "h", "u", "p"));
+            Assert.Null(SqlLinkerFactory.getConnectionString(null, "h", "u", "p"));
+        }
+
+        [Fact]
+        public void FactoryBuildsTheLinkerOfTheTypeAndMySqlForAnyOther()
+        {
+            string[] types = { "MySQL", "MsSQL", "Oracle", "Access" };
+            string[] linkers = { typeof(MySqlLinker).Name, typeof(MsSqlLinker).Name, "OracleLinker", typeof(MySqlLinker).Name };
+            for (int i = 0; i < types.Length; i++)
+            {
+                SqlLinkerFactory.setLinkertype(types[i]);
+                ISQLLinker linker = SqlLinkerFactory.getInstance("cs" + i);
+                Assert.Equal(linkers[i], linker.GetType().Name);
+                Assert.Equal("cs" + i, linker.ConnectionString);
+            }
+        }
+
+        [Fact]
+        public void MySqlLinkerListsWhatTheTestCreatedOnMariaDb()
+        {
+            SqlLinkerFactory.setLinkertype("MySQL");
+            using (MySqlConnection setup = new MySqlConnection(SqlLinkerFactory.getConnectionString(Settings.MySqlDatabase, Settings.MySqlHost, Settings.MySqlUser, Settings.MySqlPassword)))
+            {
+                setup.Open();
+                new MySqlCommand("DROP TABLE IF EXISTS probe; CREATE TABLE probe (title varchar(40), pages int, issued datetime, price decimal(8,2))", setup).ExecuteNonQuery();
+            }
+            ISQLLinker linker = SqlLinkerFactory.getInstance(SqlLinkerFactory.getConnectionString(null, Settings.MySqlHost, Settings.MySqlUser, Settings.MySqlPassword));
+            linker.Open();
+            Assert.True(linker.testLisk());
+            Assert.Contains(Settings.MySqlDatabase, linker.GetAllDataBase().Cast<string>());
+            Assert.Contains("probe", linker.GetAllTables(Settings.MySqlDatabase).Cast<string>());
+            Assert.Empty(linker.GetAllTables(null));
+            AssertColumns(linker.GetAllColWithTabel(Settings.MySqlDatabase, "probe"), "title varchar String", "pages int int", "issued datetime Date", "price decimal float");
+            linker.Close();
+        }
+
+        [Fact]
+        public void MySqlLinkerWithAWrongPasswordIsNotLinked()
+        {
+            SqlLinkerFactory.setLinkertype("MySQL");
+            ISQLLinker linker = SqlLinkerFactory.getInstance(SqlLinkerFactory.getConnectionString(null, Settings.MySqlHost, Settings.MySqlUser, Settings.MySqlPassword + "-wrong"));
+            linker.Open();
+            Assert.False(linker.testLisk());
+        }
+
+        /***
+         * 列名、列类型与映射后的Java类型
+         */
+        private static void AssertColumns(IList<IColumn> columns, params string[] expected)
+        {
+            IList<Field> fields = new JavaBean().getFieldList(columns);
+            Assert.Equal(expected, columns.Select((c, i) => c.name + " " + c.type + " " + fields[i].type));
+        }
+    }
+}
