@@ -1,21 +1,31 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using IbatisHelper.Framework.FieldProperty;
 using IbatisHelper.Framework.Generate.Bean;
 using IbatisHelper.Framework.SQLLink;
 using IbatisHelper.Framework.SQLLink.MsSQL;
 using IbatisHelper.Framework.SQLLink.MySQL;
+using Mono.Data.Sqlite;
 using MySql.Data.MySqlClient;
 using Xunit;
 
 namespace IbatisHelper.Framework.Tests
 {
-    public class LinkerTests
+    public class LinkerTests : IDisposable
     {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "ibatis-" + Guid.NewGuid().ToString("N"));
+
         public LinkerTests()
         {
+            Directory.CreateDirectory(folder);
             PropertyType.reInit();
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
         }
 
         [Fact]
@@ -73,6 +83,31 @@ namespace IbatisHelper.Framework.Tests
             Assert.False(linker.testLisk());
         }
 
+        [Fact]
+        public void OracleLinkerListsTheTablesAndColumnsOfAService()
+        {
+            string service = Path.Combine(folder, "XE");
+            CreateSqlite(service + ".db", "CREATE TABLE person (name varchar2(40), age number, born date); CREATE VIEW adults AS SELECT * FROM person");
+            SqlLinkerFactory.setLinkertype("Oracle");
+            ISQLLinker linker = SqlLinkerFactory.getInstance(SqlLinkerFactory.getConnectionString(service, "dbhost:1521", "scott", "tiger"));
+            linker.Open();
+            Assert.True(linker.testLisk());
+            Assert.Null(linker.GetAllDataBase());
+            Assert.Equal(new[] { "PERSON" }, linker.GetAllTables(null).Cast<string>());
+            AssertColumns(linker.GetAllColWithTabel(null, "PERSON"), "name varchar2 String", "age number long", "born date Date");
+            linker.Close();
+        }
+
+        [Fact]
+        public void OracleLinkerOfAMissingServiceIsNotLinked()
+        {
+            SqlLinkerFactory.setLinkertype("Oracle");
+            ISQLLinker linker = SqlLinkerFactory.getInstance(SqlLinkerFactory.getConnectionString(Path.Combine(folder, "NONE"), "dbhost", "scott", "tiger"));
+            linker.Open();
+            Assert.False(linker.testLisk());
+            Assert.False(File.Exists(Path.Combine(folder, "NONE.db")));
+        }
+
         /***
          * 列名、列类型与映射后的Java类型
          */
@@ -80,6 +115,15 @@ namespace IbatisHelper.Framework.Tests
         {
             IList<Field> fields = new JavaBean().getFieldList(columns);
             Assert.Equal(expected, columns.Select((c, i) => c.name + " " + c.type + " " + fields[i].type));
+        }
+
+        private static void CreateSqlite(string file, string sql)
+        {
+            using (SqliteConnection connection = new SqliteConnection("Data Source=" + file))
+            {
+                connection.Open();
+                new SqliteCommand(sql, connection).ExecuteNonQuery();
+            }
         }
     }
 }
