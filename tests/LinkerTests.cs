@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using IbatisHelper.Framework.FieldProperty;
 using IbatisHelper.Framework.Generate.Bean;
 using IbatisHelper.Framework.SQLLink;
@@ -81,6 +84,36 @@ namespace IbatisHelper.Framework.Tests
             ISQLLinker linker = SqlLinkerFactory.getInstance(SqlLinkerFactory.getConnectionString(null, Settings.MySqlHost, Settings.MySqlUser, Settings.MySqlPassword + "-wrong"));
             linker.Open();
             Assert.False(linker.testLisk());
+        }
+
+        [Fact]
+        public void MsSqlLinkerListsWhatTheTestCreatedOnTheStandIn()
+        {
+            CreateSqlite(Path.Combine(folder, "shop.db"), "CREATE TABLE customer (name nvarchar(50), age int, joined datetime, balance money)");
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            string server = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlServer.exe");
+            using (Process process = Process.Start(new ProcessStartInfo("mono", "\"" + server + "\" " + port + " \"" + folder + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                try
+                {
+                    process.StandardOutput.ReadLine();
+                    SqlLinkerFactory.setLinkertype("MsSQL");
+                    ISQLLinker linker = SqlLinkerFactory.getInstance(SqlLinkerFactory.getConnectionString(null, IPAddress.Loopback + "," + port, "sa", "any"));
+                    linker.Open();
+                    Assert.True(linker.testLisk());
+                    Assert.Contains("shop", linker.GetAllDataBase().Cast<string>());
+                    Assert.Equal(new[] { "customer" }, linker.GetAllTables("shop").Cast<string>());
+                    AssertColumns(linker.GetAllColWithTabel("shop", "customer"), "name nvarchar String", "age int int", "joined datetime Date", "balance money double");
+                    linker.Close();
+                }
+                finally
+                {
+                    process.Kill();
+                }
+            }
         }
 
         [Fact]
