@@ -20,8 +20,13 @@ namespace IbatisHelper.Framework.Tests
         [Fact]
         public void WritesTheRenderedBeanIntoTheDefaultPackageFolder()
         {
-            Run("", "Person.java");
-            string bean = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Generate", "com.test", "Person.java"));
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Generate", "com.test");
+            Run("", "Empty.java");
+            Assert.True(File.Exists(Path.Combine(folder, "Empty.java")));
+            // A GenBasePath that was never set is null and also means the default folder.
+            File.Delete(Path.Combine(folder, "Person.java"));
+            Run(null, "Person.java");
+            string bean = File.ReadAllText(Path.Combine(folder, "Person.java"));
             Assert.StartsWith("package com.test;", bean);
             Assert.Contains("public class Person {", bean);
             Assert.Contains("    private String Name;\n    private int Age;\n", bean);

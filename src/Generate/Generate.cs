@@ -56,7 +56,7 @@ namespace IbatisHelper.Framework.Generate
 
                 // With GenBasePath out and package com.a, output goes to out\com.a\ instead of the
                 // default folder.
-                if (_genbasepath != "")
+                if (!string.IsNullOrEmpty(_genbasepath))
                 {
                     path = _genbasepath + "\\" + PackageName + "\\";
                 }
@@ -76,8 +76,14 @@ namespace IbatisHelper.Framework.Generate
                     File.Delete(GenFile);               //存在则删除
                 }
                 StreamWriter str = File.CreateText(GenFile);
-                str.WriteLine(velocity.Process(context, TempPath));
-                str.Close();
+                try
+                {
+                    str.WriteLine(velocity.Process(context, TempPath));
+                }
+                finally
+                {
+                    str.Close();
+                }
             }
         }
 
