@@ -21,10 +21,10 @@ namespace IbatisHelper.Framework.Tests
         public void WritesTheRenderedBeanIntoTheDefaultPackageFolder()
         {
             string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Generate", "com.test");
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
             Run("", "Empty.java");
             Assert.True(File.Exists(Path.Combine(folder, "Empty.java")));
             // A GenBasePath that was never set is null and also means the default folder.
-            File.Delete(Path.Combine(folder, "Person.java"));
             Run(null, "Person.java");
             string bean = File.ReadAllText(Path.Combine(folder, "Person.java"));
             Assert.StartsWith("package com.test;", bean);
