@@ -12,7 +12,7 @@ namespace IbatisHelper.Framework.Generate
         private string _packagename;
         private string _genbasepath;
         private INVelocityEngine velocity;
-        private static Generate generage;
+        private static Generate generate;
 
         /// <summary>
         /// One shared instance, created on first call; PackageName and GenBasePath therefore carry
@@ -20,11 +20,11 @@ namespace IbatisHelper.Framework.Generate
         /// </summary>
         public static Generate getInstance()
         {
-            if (generage == null)
+            if (generate == null)
             {
-                generage = new Generate();
+                generate = new Generate();
             }
-            return generage;
+            return generate;
         }
 
         /// <summary>
