@@ -51,7 +51,6 @@ namespace IbatisHelper.Framework.Generate
             // Without a successful init, nothing is written and no error is raised.
             if (velocity != null)
             {
-                string TempPath = tmp;
                 string path = basetemppath + "Generate\\" + PackageName;
 
                 // With GenBasePath out and package com.a, output goes to out\com.a\ instead of the
@@ -78,7 +77,7 @@ namespace IbatisHelper.Framework.Generate
                 StreamWriter str = File.CreateText(GenFile);
                 try
                 {
-                    str.WriteLine(velocity.Process(context, TempPath));
+                    str.WriteLine(velocity.Process(context, tmp));
                 }
                 finally
                 {
